@@ -198,3 +198,36 @@ public interface ITransactAdminWebService {
     [System.ServiceModel.FaultContractAttribute(typeof(VideoOS.Transact.Webservice.WSTransactFault), Action="http://tempuri.org/ITransactAdminWebService/SendGenericEventWSTransactFaultFault", Name="WSTransactFault", Namespace="http://schemas.datacontract.org/2004/07/VideoOS.Transact.Webservice")]
     void SendGenericEvent(string token, System.Guid eventId, string host, int port, VideoOS.Transact.CommTypes commType);
 }
+
+[System.Diagnostics.DebuggerStepThroughAttribute()]
+[System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
+public partial class TransactAdminWebServiceClient : System.ServiceModel.ClientBase<ITransactAdminWebService> {
+    
+    public TransactAdminWebServiceClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
+            base(binding, remoteAddress) {
+    }
+    
+    public System.Guid GetId() {
+        return base.Channel.GetId();
+    }
+    
+    public VideoOS.Transact.Webservice.WSTransactProvider[] GetProviders(string token) {
+        return base.Channel.GetProviders(token);
+    }
+    
+    public VideoOS.Transact.Webservice.WSTransactSource[] GetSourcesForProvider(string token, System.Guid providerId) {
+        return base.Channel.GetSourcesForProvider(token, providerId);
+    }
+    
+    public VideoOS.Transact.Webservice.WSTransactConfiguration GetConfiguration(string token, System.Guid sourceId) {
+        return base.Channel.GetConfiguration(token, sourceId);
+    }
+    
+    public VideoOS.Transact.Webservice.WSTransactProperty[] GetPropertiesForConfiguration(string token, System.Guid providerId, System.Guid configurationId) {
+        return base.Channel.GetPropertiesForConfiguration(token, providerId, configurationId);
+    }
+    
+    public VideoOS.Transact.Webservice.WSTransactProperty[] GetPropertiesForSource(string token, System.Guid sourceId) {
+        return base.Channel.GetPropertiesForSource(token, sourceId);
+    }
+}

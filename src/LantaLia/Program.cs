@@ -25,7 +25,8 @@ namespace LantaLia
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             // Lets native libraries in the iPIX folder beside the executable be found regardless
             // of the working directory.
-            SetDllDirectory(Path.Combine(path, "iPIX"));
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                SetDllDirectory(Path.Combine(path, "iPIX"));
 
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);

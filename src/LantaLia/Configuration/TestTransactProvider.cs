@@ -1,10 +1,8 @@
-using LantaLia.Configuration.Elements;
 using System;
 using System.ServiceModel;
 using VideoOS.Transact.Webservice;
 using VideoOS.Sdk.SystemInformation;
 using System.Collections.Specialized;
-using VideoOS.Common.Proxy.Client;
 using System.Net;
 using System.Xml;
 using VideoOS.Sdk;

@@ -1,4 +1,3 @@
-using LantaLia.Configuration.Elements;
 using System;
 using System.Net.Sockets;
 

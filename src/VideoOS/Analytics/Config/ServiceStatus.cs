@@ -20,6 +20,10 @@ namespace VideoOS.Analytics.Config
         /// <summary>
         /// Service is running
         /// </summary>
-        Running
+        Running,
+        /// <summary>
+        /// Service is not installed
+        /// </summary>
+        NotFound
     }
 }

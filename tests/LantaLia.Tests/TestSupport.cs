@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LantaLia.Tests
+{
+    /// <summary>
+    /// Starts the program the way Program.Main does, on the settings folder of the test
+    /// configuration (work/config beside the tests), and closes it again between tests.
+    /// </summary>
+    internal static class App
+    {
+        static App()
+        {
+            MainForm.InitializedEvent += delegate { };
+        }
+
+        /// <summary>
+        /// Closes the running MainForm, forgets the stored data and empties the settings folders.
+        /// Services are looked up in an empty folder unless the test registers one.
+        /// </summary>
+        public static void Reset()
+        {
+            Close();
+            ConfToolGlobals.InitializeValues();
+            foreach (string folder in new[] { ConfToolGlobals.ConfigurationPath, ConfToolGlobals.ServerConfigurationPath, ServicesFolder })
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+                Directory.CreateDirectory(folder);
+            }
+            Environment.SetEnvironmentVariable("LANTALIA_SERVICES", ServicesFolder);
+            SetStatic(typeof(DataStorage), "_instance", null);
+        }
+
+        public static string ServicesFolder
+        {
+            get { return Path.GetFullPath("work/services"); }
+        }
+
+        public static string SettingsFile
+        {
+            get { return Path.Combine(ConfToolGlobals.ConfigurationPath, ConfToolGlobals.ConfigurationFile); }
+        }
+
+        public static MainForm Start()
+        {
+            MainForm form = MainForm.GetInstance();
+            form.Show();
+            Application.DoEvents();
+            form.UpdateTitlebar(false);
+            return form;
+        }
+
+        /// <summary>
+        /// Closes MainForm as the user would after saving, so nothing is asked.
+        /// </summary>
+        public static void Close()
+        {
+            MainForm form = (MainForm)GetStatic(typeof(MainForm), "_instance");
+            if (form == null)
+                return;
+            DataStorage.GetInstance().Updated = false;
+            form.ServerNeedsRestart = false;
+            form.Close();
+            form.Dispose();
+            SetStatic(typeof(MainForm), "_instance", null);
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        public static object Call(object owner, string name, params object[] args)
+        {
+            return owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(owner, args);
+        }
+
+        public static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>
+        /// Waits, letting the message loop run, until the condition holds or the time is up.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                    return false;
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        private static object GetStatic(Type type, string name)
+        {
+            return type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        }
+
+        private static void SetStatic(Type type, string name, object value)
+        {
+            type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+        }
+    }
+
+    /// <summary>
+    /// Answers every modal message box that opens while it is alive by clicking the named button,
+    /// and records the captions it saw.
+    /// </summary>
+    internal sealed class MessageBoxAnswer : IDisposable
+    {
+        private readonly Timer _timer = new Timer();
+        private readonly string _button;
+        public readonly List<string> Captions = new List<string>();
+
+        public MessageBoxAnswer(string button)
+        {
+            _button = button;
+            _timer.Interval = 100;
+            _timer.Tick += delegate { Answer(); };
+            _timer.Start();
+        }
+
+        private void Answer()
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.GetType().Name == "MessageBoxForm").ToList())
+            {
+                Captions.Add(box.Text);
+                Button button = box.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == _button);
+                if (button != null)
+                    button.PerformClick();
+                else
+                    box.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            _timer.Dispose();
+        }
+    }
+}
