@@ -207,27 +207,40 @@ public partial class TransactAdminWebServiceClient : System.ServiceModel.ClientB
             base(binding, remoteAddress) {
     }
     
+    // Mono's channel completes a call through the caller's SynchronizationContext, which
+    // deadlocks a call made on the UI thread: the calls run without one.
+    private T Call<T>(System.Func<T> call) {
+        System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
+        System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+        try {
+            return call();
+        }
+        finally {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+        }
+    }
+    
     public System.Guid GetId() {
-        return base.Channel.GetId();
+        return Call(() => base.Channel.GetId());
     }
     
     public VideoOS.Transact.Webservice.WSTransactProvider[] GetProviders(string token) {
-        return base.Channel.GetProviders(token);
+        return Call(() => base.Channel.GetProviders(token));
     }
     
     public VideoOS.Transact.Webservice.WSTransactSource[] GetSourcesForProvider(string token, System.Guid providerId) {
-        return base.Channel.GetSourcesForProvider(token, providerId);
+        return Call(() => base.Channel.GetSourcesForProvider(token, providerId));
     }
     
     public VideoOS.Transact.Webservice.WSTransactConfiguration GetConfiguration(string token, System.Guid sourceId) {
-        return base.Channel.GetConfiguration(token, sourceId);
+        return Call(() => base.Channel.GetConfiguration(token, sourceId));
     }
     
     public VideoOS.Transact.Webservice.WSTransactProperty[] GetPropertiesForConfiguration(string token, System.Guid providerId, System.Guid configurationId) {
-        return base.Channel.GetPropertiesForConfiguration(token, providerId, configurationId);
+        return Call(() => base.Channel.GetPropertiesForConfiguration(token, providerId, configurationId));
     }
     
     public VideoOS.Transact.Webservice.WSTransactProperty[] GetPropertiesForSource(string token, System.Guid sourceId) {
-        return base.Channel.GetPropertiesForSource(token, sourceId);
+        return Call(() => base.Channel.GetPropertiesForSource(token, sourceId));
     }
 }

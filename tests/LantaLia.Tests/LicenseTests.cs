@@ -40,7 +40,7 @@ namespace LantaLia.Tests
                 // Nothing passes the licence check: a typed code leaves Set and the key disabled,
                 // and setting it anyway is refused.
                 App.Find<TextBox>(panel, "_txSLC").Text = "ABCD-EFGH-IJKL-MNOP";
-                Application.RaiseIdle(EventArgs.Empty);
+                App.Call(panel, "Application_Idle", null, EventArgs.Empty);
                 Assert.False(panel._btnSetSLC.Enabled);
                 Assert.False(App.Find<TextBox>(panel, "_txCLK").Enabled);
                 using (MessageBoxAnswer answer = new MessageBoxAnswer("OK"))

@@ -37,6 +37,9 @@ namespace LantaLia.Tests
             }
             Environment.SetEnvironmentVariable("LANTALIA_SERVICES", ServicesFolder);
             SetStatic(typeof(DataStorage), "_instance", null);
+            // One program has one MainForm: the handlers of the closed ones go with them.
+            SetStatic(typeof(UserControls.LicenseCheck), "CLKChangedEvent", null);
+            SetStatic(typeof(UserControls.RenbedorConnections), "IntradaUpdatedEvent", null);
         }
 
         public static string ServicesFolder
@@ -149,6 +152,72 @@ namespace LantaLia.Tests
         public void Dispose()
         {
             _timer.Dispose();
+        }
+    }
+}
+
+namespace LantaLia.Tests
+{
+    /// <summary>
+    /// The stand-in video server on free ports with the sample data: this machine's name as the
+    /// Tcp Xml source's host, and a free port for the Transact service and for the transact
+    /// source.
+    /// </summary>
+    internal sealed class StandInServer : IDisposable
+    {
+        public const string User = "admin";
+        public const string Password = "secret";
+        public readonly string Url;
+        public readonly string AdminUrl;
+        public readonly string TransactPort = FreePort().ToString();
+        private readonly System.Diagnostics.Process _process;
+
+        public StandInServer()
+        {
+            int port = FreePort();
+            Url = "http://localhost:" + port + "/";
+            int adminPort = FreePort();
+            AdminUrl = "http://localhost:" + adminPort + "/Admin";
+            string data = Path.GetFullPath("work/videoserver.xml");
+            File.WriteAllText(data, File.ReadAllText("sample.xml")
+                .Replace("@HOST@", System.Net.Dns.GetHostName())
+                .Replace("\"8081\"", "\"" + adminPort + "\"")
+                .Replace("\"9100\"", "\"" + TransactPort + "\""));
+            System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono",
+                string.Format("VideoServer.exe \"{0}\" {1} {2} {3}", data, port, User, Password));
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            _process = System.Diagnostics.Process.Start(start);
+            _process.OutputDataReceived += delegate { };
+            _process.BeginOutputReadLine();
+            App.WaitFor(delegate
+            {
+                try
+                {
+                    using (new System.Net.Sockets.TcpClient("localhost", port))
+                        return true;
+                }
+                catch (System.Net.Sockets.SocketException)
+                {
+                    return false;
+                }
+            }, 20);
+        }
+
+        public static int FreePort()
+        {
+            System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+                _process.Kill();
+            _process.WaitForExit();
         }
     }
 }
