@@ -195,6 +195,7 @@ namespace LantaLia.Tests
                 try
                 {
                     using (new System.Net.Sockets.TcpClient("localhost", port))
+                    using (new System.Net.Sockets.TcpClient("localhost", adminPort))
                         return true;
                 }
                 catch (System.Net.Sockets.SocketException)
