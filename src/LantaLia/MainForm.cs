@@ -84,6 +84,9 @@ namespace LantaLia
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+			// Mono lays the tool strip panel out as one row while the menu strip sizes itself,
+			// which hides one of the two strips.
+			_menuStrip.AutoSize = false;
 			InilializeSetupViewer();
 			Icon = ConfToolGlobals.ApplicationIcon;
 			ReadXMLFile();

@@ -514,6 +514,7 @@ namespace LantaLia.UserControls
             this.AutoScaleMode = AutoScaleMode.Font;
             this.Controls.Add(this.groupBox1);
             this.Name = "LicenseCheck";
+            this.Size = new Size(520, 640);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.ResumeLayout(false);

@@ -224,6 +224,7 @@ namespace LantaLia.UserControls
             this.AutoScroll = true;
             this.Controls.Add(this.groupBox1);
             this.Name = "Lists";
+            this.Size = new System.Drawing.Size(520, 640);
             this.Leave += new System.EventHandler(this.Lists_Leave);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();

@@ -1196,6 +1196,7 @@ namespace LantaLia.UserControls
             this.Controls.Add(this.groupBox1);
             this.DoubleBuffered = true;
             this.Name = "RenbedorConnections";
+            this.Size = new System.Drawing.Size(520, 640);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.splitContainer1.Panel1.ResumeLayout(false);

@@ -220,6 +220,7 @@ namespace LantaLia.UserControls
             this.AutoScroll = true;
             this.Controls.Add(this.groupBox1);
             this.Name = "Servers";
+            this.Size = new System.Drawing.Size(520, 640);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.ResumeLayout(false);
