@@ -16,7 +16,7 @@ namespace LantaLia
             Label version = new Label();
             version.AutoSize = true;
             version.Location = new System.Drawing.Point(12, 40);
-            version.Text = "Version " + Application.ProductVersion;
+            version.Text = "Version " + typeof(DialogAbout).Assembly.GetName().Version;
             Button okButton = new Button();
             okButton.DialogResult = DialogResult.OK;
             okButton.Location = new System.Drawing.Point(197, 75);

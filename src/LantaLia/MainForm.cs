@@ -85,8 +85,10 @@ namespace LantaLia
 			//
 			InitializeComponent();
 			// Mono lays the tool strip panel out as one row while the menu strip sizes itself,
-			// which hides one of the two strips.
+			// which hides one of the two strips, and leaves the tool strip's buttons where its
+			// first layout put them, out of reach of the mouse.
 			_menuStrip.AutoSize = false;
+			_toolStrip.PerformLayout();
 			InilializeSetupViewer();
 			Icon = ConfToolGlobals.ApplicationIcon;
 			ReadXMLFile();
