@@ -4,25 +4,10 @@
 namespace System.ServiceProcess
 {
     /// <summary>
-    /// Thrown by <see cref="ServiceController.WaitForStatus(ServiceControllerStatus, TimeSpan)"/>
-    /// when the service does not reach the state in time. Like the framework's, it is a
-    /// SystemException and not a System.TimeoutException.
+    /// Like the framework's, a SystemException and not a System.TimeoutException.
     /// </summary>
     public class TimeoutException : SystemException
     {
-        public TimeoutException()
-            : base()
-        {
-        }
-
-        public TimeoutException(string message)
-            : base(message)
-        {
-        }
-
-        public TimeoutException(string message, Exception innerException)
-            : base(message, innerException)
-        {
-        }
+        public TimeoutException(string message) : base(message) { }
     }
 }
