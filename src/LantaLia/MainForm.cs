@@ -76,7 +76,7 @@ namespace LantaLia
 		/// <summary>
 		/// Order matters. The group nodes must exist before ReadXMLFile, because parsing adds tree
 		/// nodes under them. Servers must be loaded before RefreshConnections can connect them. The
-		/// poll thread starts last because it writes to controls created by InitializeComponent.
+		/// poll thread is set up last because it writes to controls created by InitializeComponent.
 		/// </summary>
 		private void Initilize()
 		{
@@ -110,7 +110,9 @@ namespace LantaLia
 
 			_serviceUpdateThread = new System.Threading.Thread(new ThreadStart(UpdateServiceStatusThread));
 			_serviceUpdateThread.Priority = ThreadPriority.BelowNormal;
-			_serviceUpdateThread.Start();
+			// Started once the window exists: before that InvokeRequired is false, and the poll
+			// thread would change the status bar itself while the UI thread creates the form.
+			HandleCreated += delegate { if (_serviceUpdateThread.ThreadState == System.Threading.ThreadState.Unstarted) _serviceUpdateThread.Start(); };
 		}
 
 		private static MainForm _instance = null;

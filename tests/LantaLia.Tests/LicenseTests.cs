@@ -99,8 +99,29 @@ namespace LantaLia.Tests
         }
     }
 
+    public class ToolsTests
+    {
+        [Fact]
+        public void EventMappingStartsTheToolBesideTheProgramWithThePlugin()
+        {
+            App.Reset();
+            string opened = Recorder.Install("EventMappingTool.exe", Path.GetDirectoryName(typeof(MainForm).Assembly.Location));
+            MainForm form = App.Start();
+            try
+            {
+                App.Field<ToolStripItem>(form, "eventMapToolStripButton").PerformClick();
+                Assert.True(App.WaitFor(() => File.Exists(opened), 10));
+                Assert.Equal("RenbedorLPRPlugin.dll", File.ReadAllText(opened).Trim());
+            }
+            finally
+            {
+                App.Close();
+            }
+        }
+    }
+
     /// <summary>
-    /// A program on PATH, under the name of one the tool starts, that records its arguments in a
+    /// A program on PATH, or beside the program when a folder is given, under the name of one the tool starts, that records its arguments in a
     /// file.
     /// </summary>
     internal static class Recorder
@@ -110,12 +131,12 @@ namespace LantaLia.Tests
             get { return Path.GetFullPath("work/programs"); }
         }
 
-        public static string Install(string name)
+        public static string Install(string name, string folder = null)
         {
             Directory.CreateDirectory(Folder);
             string record = Path.Combine(Folder, name + ".args");
             File.Delete(record);
-            string program = Path.Combine(Folder, name);
+            string program = Path.Combine(folder ?? Folder, name);
             File.WriteAllText(program, "#!/bin/sh\necho \"$@\" > '" + record + ".tmp' && mv '" + record + ".tmp' '" + record + "'\n");
             System.Diagnostics.Process.Start("chmod", "+x " + program).WaitForExit();
             string path = Environment.GetEnvironmentVariable("PATH");

@@ -66,6 +66,30 @@ namespace LantaLia.Tests
         }
 
         [Fact]
+        public void ExitWithUnsavedChangesSavesAndThenStartsTheService()
+        {
+            App.Reset();
+            File.WriteAllText(ServiceEntry, "Stopped\n");
+            MainForm form = App.Start();
+            try
+            {
+                form.ConfigurationAddList_Click(null, null);
+                using (MessageBoxAnswer answer = new MessageBoxAnswer("Yes"))
+                {
+                    App.Field<ToolStripItem>(form, "exitToolStripMenuItem").PerformClick();
+                    Assert.Equal(new[] { Resources.SaveChangesDlgCaption, Resources.RestartServiceDlgCaption }, answer.Captions);
+                }
+                Assert.True(form.IsDisposed);
+                Assert.Contains("<RuleList name=\"" + Resources.UntitledList + "\"", File.ReadAllText(App.SettingsFile));
+                Assert.Equal("Running", State());
+            }
+            finally
+            {
+                App.Close();
+            }
+        }
+
+        [Fact]
         public void AServiceThatIsNotInstalledDisablesEveryServiceCommand()
         {
             App.Reset();

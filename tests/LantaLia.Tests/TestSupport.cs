@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,9 +17,44 @@ namespace LantaLia.Tests
     /// </summary>
     internal static class App
     {
+        private static readonly List<Action> RegistryRestores = new List<Action>();
+
         static App()
         {
             MainForm.InitializedEvent += delegate { };
+            // What the program writes to the registry is put back by Close: the connection
+            // licence key, and the settings editor's key. The licence checker's installation
+            // date stays, so the trial goes on from it.
+            ConfToolGlobals.InitializeValues();
+            Remember(Registry.LocalMachine, ConfToolGlobals.RegistryKeyPlugin, false, ConfToolGlobals.CLKKey);
+            Remember(Registry.CurrentUser, ConfToolGlobals.IntradaRegKey, true, "Use image", "User defined");
+        }
+
+        private static void Remember(RegistryKey hive, string path, bool ownsKey, params string[] names)
+        {
+            object[] values;
+            using (RegistryKey key = hive.OpenSubKey(path))
+            {
+                if (key == null && ownsKey)
+                {
+                    // The outermost of its folders that is missing too goes with it.
+                    string absent = path;
+                    for (int cut; (cut = absent.LastIndexOf('\\')) > 0 && !Exists(hive, absent.Substring(0, cut)); )
+                        absent = absent.Substring(0, cut);
+                    RegistryRestores.Add(() => hive.DeleteSubKeyTree(absent, false));
+                    return;
+                }
+                values = names.Select(n => key == null ? null : key.GetValue(n)).ToArray();
+            }
+            RegistryRestores.Add(delegate
+            {
+                using (RegistryKey key = hive.OpenSubKey(path, true))
+                    for (int i = 0; key != null && i < names.Length; i++)
+                        if (values[i] == null)
+                            key.DeleteValue(names[i], false);
+                        else
+                            key.SetValue(names[i], values[i]);
+            });
         }
 
         /// <summary>
@@ -42,6 +78,12 @@ namespace LantaLia.Tests
             SetStatic(typeof(UserControls.RenbedorConnections), "IntradaUpdatedEvent", null);
         }
 
+        private static bool Exists(RegistryKey hive, string path)
+        {
+            using (RegistryKey key = hive.OpenSubKey(path))
+                return key != null;
+        }
+
         public static string ServicesFolder
         {
             get { return Path.GetFullPath("work/services"); }
@@ -62,10 +104,12 @@ namespace LantaLia.Tests
         }
 
         /// <summary>
-        /// Closes MainForm as the user would after saving, so nothing is asked.
+        /// Closes MainForm as the user would after saving, so nothing is asked, and puts back the
+        /// registry values that the program writes.
         /// </summary>
         public static void Close()
         {
+            RegistryRestores.ForEach(restore => restore());
             MainForm form = (MainForm)GetStatic(typeof(MainForm), "_instance");
             if (form == null)
                 return;
