@@ -121,8 +121,8 @@ namespace LantaLia.Tests
     }
 
     /// <summary>
-    /// A program on PATH, or beside the program when a folder is given, under the name of one the tool starts, that records its arguments in a
-    /// file.
+    /// A program on PATH, or in the folder given, under the name of one the tool starts, that
+    /// records its arguments in a file.
     /// </summary>
     internal static class Recorder
     {
