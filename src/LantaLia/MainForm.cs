@@ -609,6 +609,10 @@ namespace LantaLia
 					}
 					svc.Close();
                 }
+				// The Abort from MainForm_FormClosed is no service error: the window is going, so
+				// the status bar is left alone and the abort ends the thread.
+				catch (ThreadAbortException)
+				{ }
                 catch
                 {
 					UpdateServiceStatus(ServiceStatus.Error);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using Resources = LantaLia.Configuration.Properties.Resources;
@@ -87,6 +88,20 @@ namespace LantaLia.Tests
             {
                 App.Close();
             }
+        }
+
+        [Fact]
+        public void ClosingTheWindowWhileAPollWaitsForItEndsThePollThread()
+        {
+            App.Reset();
+            File.WriteAllText(ServiceEntry, "Running\n");
+            MainForm form = App.Start();
+            Thread poll = App.Field<Thread>(form, "_serviceUpdateThread");
+            // No messages are pumped meanwhile, so the poll thread waits in Invoke as the window
+            // closes and aborts it.
+            Thread.Sleep(1000);
+            App.Close();
+            Assert.True(poll.Join(5000));
         }
 
         [Fact]
