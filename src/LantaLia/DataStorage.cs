@@ -323,6 +323,7 @@ namespace LantaLia
 					// is used. Only the host part of the server URL is reused; its scheme and port
 					// are not.
 					string transactUrl = "http://" + uri.Host + (!String.IsNullOrEmpty(port) ? ":" + port : "") + "/Admin";
+					TransactAdminWebServiceClient transactClient = null;
 					try
 					{
 						EndpointAddress endpointAddress = new EndpointAddress(transactUrl);
@@ -330,7 +331,7 @@ namespace LantaLia
 						// 2097152 bytes is 2 * 1024 * 1024 (2 MiB). Replies larger than this make
 						// the call fail, which surfaces as a TransactSourceException.
 						ws.MaxReceivedMessageSize = 2097152; // Fix for big transactsources
-						TransactAdminWebServiceClient transactClient = new TransactAdminWebServiceClient(ws,endpointAddress);
+						transactClient = new TransactAdminWebServiceClient(ws,endpointAddress);
 						
 						string transactId = EncryptTransactID(transactClient.GetId().ToString());
 						WSTransactProvider[] transactProviders = transactClient.GetProviders(transactId);
@@ -368,6 +369,14 @@ namespace LantaLia
 						// appended to help the user check the plugin setup. Callers catch only
 						// this type.
 						throw new TransactSourceException(ex.Message + "\n\n" + System.String.Format(Configuration.Properties.Resources.TransactErrorMessage, port));
+					}
+					finally
+					{
+						// A client whose channel faulted cannot be closed, only aborted.
+						if (transactClient != null && transactClient.State == CommunicationState.Faulted)
+							transactClient.Abort();
+						else if (transactClient != null)
+							transactClient.Close();
 					}
 				}
 			}

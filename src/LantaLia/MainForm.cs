@@ -211,9 +211,9 @@ namespace LantaLia
 
 				XmlTextReader textReader  = new XmlTextReader(xmlPath);
 				textReader.XmlResolver = null;
-				textReader.Read();
 				try
 				{
+					textReader.Read();
 					// Load the Xml file into the XmlDoc object
 					xmlReader.Load(textReader);
 					//
@@ -607,7 +607,6 @@ namespace LantaLia
 						else if (status == ServiceControllerStatus.Stopped)
 							UpdateServiceStatus(ServiceStatus.Stopped);
 					}
-					svc.Close();
                 }
 				// The Abort from MainForm_FormClosed is no service error: the window is going, so
 				// the status bar is left alone and the abort ends the thread.
@@ -617,6 +616,11 @@ namespace LantaLia
                 {
 					UpdateServiceStatus(ServiceStatus.Error);
                 }
+				finally
+				{
+					if (svc != null)
+						svc.Close();
+				}
 				Thread.Sleep(500);
 			}
 		}

@@ -9,7 +9,7 @@ namespace System.Management
     /// <summary>
     /// The instances a WMI request gave, in the order it gave them.
     /// </summary>
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -25,5 +25,10 @@ namespace System.Management
         {
             return _objects.GetEnumerator();
         }
+
+        /// <summary>
+        /// Nothing to release: the instances are held in memory.
+        /// </summary>
+        public void Dispose() { }
     }
 }

@@ -8,7 +8,7 @@ namespace System.Management
     /// <summary>
     /// Runs a WMI query; every query gives an empty result.
     /// </summary>
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string _queryString;
 
@@ -32,5 +32,10 @@ namespace System.Management
 
             return new ManagementObjectCollection(new ManagementObject[0]);
         }
+
+        /// <summary>
+        /// Nothing to release: the searcher holds no connection.
+        /// </summary>
+        public void Dispose() { }
     }
 }

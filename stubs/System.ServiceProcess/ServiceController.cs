@@ -109,6 +109,11 @@ namespace System.ServiceProcess
             }
         }
 
+        /// <summary>
+        /// The state is read from the entry at each use, so there is nothing cached to drop.
+        /// </summary>
+        public void Refresh() { }
+
         public void Close() { }
 
         private string EntryPath

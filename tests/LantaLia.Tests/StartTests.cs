@@ -54,5 +54,25 @@ namespace LantaLia.Tests
                 App.Close();
             }
         }
+
+        [Fact]
+        public void ASettingsFileThatIsNoXmlIsReportedAndTheProgramStartsWithoutIt()
+        {
+            App.Reset();
+            File.WriteAllText(App.SettingsFile, "not xml");
+            try
+            {
+                using (MessageBoxAnswer answer = new MessageBoxAnswer("OK"))
+                {
+                    MainForm form = App.Start();
+                    Assert.Single(answer.Captions);
+                    Assert.Equal(new[] { 0, 0, 0 }, form.TreeView.Nodes.Cast<TreeNode>().Take(3).Select(n => n.Nodes.Count));
+                }
+            }
+            finally
+            {
+                App.Close();
+            }
+        }
     }
 }

@@ -87,6 +87,31 @@ namespace LantaLia.Tests
             Assert.Equal(new[] { Resources.TestTransactConnection + ": " + string.Format(Resources.TestTransactConnectionFailed, port) }, errors);
         }
 
+        [Fact]
+        public void AProviderCheckThatThrowsFailsTheTestAndClosesTheClient()
+        {
+            // A Tcp Xml source whose host is no host name makes the check throw.
+            using (StandInServer server = new StandInServer("gate host"))
+            {
+                DataStorage.ServerInfo serverInfo = new DataStorage.ServerInfo(server.Url, StandInServer.User, StandInServer.Password, VideoOS.Sdk.SystemInformation.AuthenticationType.Basic);
+                serverInfo.ConnectAndUpdate();
+                DataStorage.ConnectionInfo gate = new DataStorage.ConnectionInfo("Gate", true, "", "400", false, new System.Collections.ArrayList(), null, serverInfo, serverInfo.TransactSources.Single());
+                TestTransactProvider provider = new TestTransactProvider(gate, new TestDirector());
+                Assert.Equal(TestStatus.Failed, provider.ExecuteTest(TestStatus.Succeeded));
+                Assert.Equal(System.ServiceModel.CommunicationState.Closed, App.Field<TransactAdminWebServiceClient>(provider, "_webServiceClient").State);
+            }
+        }
+
+        [Fact]
+        public void AfterAFailureTheTransactTestsWithNoPortAreSkipped()
+        {
+            DataStorage.ServerInfo serverInfo = new DataStorage.ServerInfo("http://localhost:9/", "", "", VideoOS.Sdk.SystemInformation.AuthenticationType.Basic);
+            DataStorage.ConnectionInfo gate = new DataStorage.ConnectionInfo("Gate", true, "", "400", false, new System.Collections.ArrayList(), null, serverInfo, new DataStorage.TransactSourceInfo("LPR Gate", Guid.NewGuid().ToString(), ""));
+            TestDirector director = new TestDirector();
+            new TransactTests(gate, director).ExecuteTest(TestStatus.Succeeded);
+            Assert.Equal(new[] { TestStatus.Failed, TestStatus.Skipped, TestStatus.Skipped }, director.TestCases.Select(t => t.Status).ToArray());
+        }
+
         /// <summary>
         /// A test whose work is given as a function, recording whether it was finalized.
         /// </summary>

@@ -203,8 +203,8 @@ namespace LantaLia.Tests
 namespace LantaLia.Tests
 {
     /// <summary>
-    /// The stand-in video server on free ports with the sample data: this machine's name as the
-    /// Tcp Xml source's host, and a free port for the Transact service and for the transact
+    /// The stand-in video server on free ports with the sample data: this machine's name, unless
+    /// another is given, as the Tcp Xml source's host, and a free port for the Transact service and for the transact
     /// source.
     /// </summary>
     internal sealed class StandInServer : IDisposable
@@ -216,15 +216,16 @@ namespace LantaLia.Tests
         public readonly string TransactPort = FreePort().ToString();
         private readonly System.Diagnostics.Process _process;
 
-        public StandInServer()
+        public StandInServer(string transactHost = null)
         {
             int port = FreePort();
             Url = "http://localhost:" + port + "/";
             int adminPort = FreePort();
             AdminUrl = "http://localhost:" + adminPort + "/Admin";
             string data = Path.GetFullPath("work/videoserver.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(data));
             File.WriteAllText(data, File.ReadAllText("sample.xml")
-                .Replace("@HOST@", System.Net.Dns.GetHostName())
+                .Replace("@HOST@", transactHost ?? System.Net.Dns.GetHostName())
                 .Replace("\"8081\"", "\"" + adminPort + "\"")
                 .Replace("\"9100\"", "\"" + TransactPort + "\""));
             System.Diagnostics.ProcessStartInfo start = new System.Diagnostics.ProcessStartInfo("mono",

@@ -104,24 +104,24 @@ namespace LantaLia.AppControls
 
 				// Draw the string 
 				// Determine whether the item is selected or not
-				if ((e.State & DrawItemState.Focus) == 0)
+				if ((e.State & DrawItemState.Selected) == 0)
 				{
 					// The text rectangle is cleared before drawing so an earlier selection
 					// highlight does not remain behind the text.
-					e.Graphics.FillRectangle(new SolidBrush(SystemColors.Window),
+					e.Graphics.FillRectangle(SystemBrushes.Window,
 						rectArea);
 					e.Graphics.DrawString(data,
 						Font,
-						new SolidBrush(SystemColors.WindowText),
+						SystemBrushes.WindowText,
 						(RectangleF)rectArea);
 				}
 				else
 				{
-					e.Graphics.FillRectangle(new SolidBrush(SystemColors.Highlight),
+					e.Graphics.FillRectangle(SystemBrushes.Highlight,
 						rectArea);
 					e.Graphics.DrawString(data,
 						Font,
-						new SolidBrush(SystemColors.HighlightText),
+						SystemBrushes.HighlightText,
 						(RectangleF)rectArea);
 				}
 			}

@@ -49,10 +49,11 @@ namespace LantaLia.Configuration
                 return TestStatus.Failed;
             }
 
+            ServiceController ctrl = null;
             try
             {
                 // Connect to the service
-                ServiceController ctrl = new ServiceController(ConfToolGlobals.ServiceName);
+                ctrl = new ServiceController(ConfToolGlobals.ServiceName);
                 if (ctrl != null)
                 {
                     // Start throws if the service is already running, so that case ends in the
@@ -86,8 +87,6 @@ namespace LantaLia.Configuration
                             status = TestStatus.Failed;
                         }
                     }
-
-                    ctrl.Close();
                 }
             }
             catch (Exception ex)
@@ -96,6 +95,13 @@ namespace LantaLia.Configuration
                 // shown in readable form.
                 _errorDescription = ex.Message.Replace("computer '.'", Properties.Resources.LocalComputer);
                 status = TestStatus.Failed;
+            }
+            finally
+            {
+                if (ctrl != null)
+                {
+                    ctrl.Close();
+                }
             }
 
             return status;

@@ -226,7 +226,7 @@ namespace LantaLia.Configuration
 
         /// <summary>
         /// Skipped when the previous test failed or was skipped; the client is closed whether or
-        /// not the checks pass.
+        /// not the checks pass, or throw, and aborted when its channel faulted.
         /// </summary>
         protected override TestStatus DoExecuteTest(TestStatus resultFromPrevious)
         {
@@ -236,17 +236,28 @@ namespace LantaLia.Configuration
             }
             TestStatus testStatus = TestStatus.Succeeded;
 
-            if (InitializeTest() == false)
+            try
             {
-                testStatus = TestStatus.Failed;
+                if (InitializeTest() == false)
+                {
+                    testStatus = TestStatus.Failed;
+                }
+                else if (CheckTransactProvider() == false)
+                {
+                    testStatus = TestStatus.Failed;
+                }
             }
-            else if (CheckTransactProvider() == false)
+            finally
             {
-                testStatus = TestStatus.Failed;
-            }
-            if (_webServiceClient != null)
-            {
-                _webServiceClient.Close();
+                // A client whose channel faulted cannot be closed, only aborted.
+                if (_webServiceClient != null && _webServiceClient.State == CommunicationState.Faulted)
+                {
+                    _webServiceClient.Abort();
+                }
+                else if (_webServiceClient != null)
+                {
+                    _webServiceClient.Close();
+                }
             }
             return testStatus;
         }

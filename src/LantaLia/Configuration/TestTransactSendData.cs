@@ -53,14 +53,12 @@ namespace LantaLia.Configuration
         {
             TestStatus testStatus = TestStatus.Succeeded;
             bool accepted = false;
-            // This parses before the skip check, so a port that is not a number throws even when
-            // the test would be skipped.
-            int port = Int32.Parse(_connectionInfo.TransactSource.Port);
 
             if (resultFromPrevious == TestStatus.Failed || resultFromPrevious == TestStatus.Skipped)
             {
                 return TestStatus.Skipped;
             }
+            int port = Int32.Parse(_connectionInfo.TransactSource.Port);
 
             _listener = new TcpListener(port);
             _listener.Start();
@@ -83,8 +81,7 @@ namespace LantaLia.Configuration
             }
             else
             {
-                // The format string appends a literal ":00" after the hour offset.
-                var data = string.Format(_data, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffzz:00"));
+                var data = string.Format(_data, DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss.fffzzz"));
                 // Each character becomes a single byte and a zero byte ends the message, so the
                 // payload is only correct for characters below 256.
                 var sendData = new byte[data.Length + 1];

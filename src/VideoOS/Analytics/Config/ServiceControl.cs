@@ -45,8 +45,10 @@ namespace VideoOS.Analytics.Config
                     }
 
                     // Pending states such as StartPending or StopPending keep polling; only
-                    // Stopped or Running end the loop early.
+                    // Stopped or Running end the loop early. The controller keeps the status it
+                    // read until it is refreshed.
                     Thread.Sleep(1000);
+                    ctrl.Refresh();
                 }
             }
             catch (Exception ex)
@@ -282,6 +284,8 @@ namespace VideoOS.Analytics.Config
                     break;
                 }
             }
+            foreach (ServiceController service in list)
+                service.Close();
 
             return exists;
         }
@@ -338,6 +342,10 @@ namespace VideoOS.Analytics.Config
                     // A timeout or any controller error is reported only as false.
                     result = false;
                 }
+                finally
+                {
+                    sc.Close();
+                }
             }
             catch (Exception)
             {
@@ -378,17 +386,18 @@ namespace VideoOS.Analytics.Config
             // string literal.
             string safeName = serviceName.Replace("\\", "\\\\").Replace("'", "\\'");
             string queryString = String.Format("SELECT ProcessId FROM Win32_Service WHERE Name='{0}'", safeName);
-            ManagementObjectSearcher search = new ManagementObjectSearcher(queryString);
-
-            foreach (ManagementObject obj in search.Get())
+            using (ManagementObjectSearcher search = new ManagementObjectSearcher(queryString))
+            using (ManagementObjectCollection objects = search.Get())
+            foreach (ManagementObject obj in objects)
+            using (obj)
             {
                 try
                 {
                     // A process that has already exited, or a ProcessId of 0 for a stopped
                     // service, ends in one of the ignored exceptions below.
                     UInt32 pid = (UInt32)obj["ProcessId"];
-                    Process p = Process.GetProcessById((int)pid);
-                    p.Kill();
+                    using (Process p = Process.GetProcessById((int)pid))
+                        p.Kill();
                 }
                 catch (ArgumentException)
                 { }
