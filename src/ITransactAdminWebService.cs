@@ -220,6 +220,16 @@ public partial class TransactAdminWebServiceClient : System.ServiceModel.ClientB
         }
     }
     
+    // A client whose channel faulted cannot be closed, only aborted.
+    public void CloseOrAbort() {
+        if (base.State == System.ServiceModel.CommunicationState.Faulted) {
+            base.Abort();
+        }
+        else {
+            base.Close();
+        }
+    }
+    
     public System.Guid GetId() {
         return Call(() => base.Channel.GetId());
     }

@@ -372,11 +372,8 @@ namespace LantaLia
 					}
 					finally
 					{
-						// A client whose channel faulted cannot be closed, only aborted.
-						if (transactClient != null && transactClient.State == CommunicationState.Faulted)
-							transactClient.Abort();
-						else if (transactClient != null)
-							transactClient.Close();
+						if (transactClient != null)
+							transactClient.CloseOrAbort();
 					}
 				}
 			}

@@ -204,8 +204,8 @@ namespace LantaLia.Tests
 {
     /// <summary>
     /// The stand-in video server on free ports with the sample data: this machine's name, unless
-    /// another is given, as the Tcp Xml source's host, and a free port for the Transact service and for the transact
-    /// source.
+    /// another is given, as the Tcp Xml source's host, and a free port for the Transact service
+    /// and for the transact source.
     /// </summary>
     internal sealed class StandInServer : IDisposable
     {

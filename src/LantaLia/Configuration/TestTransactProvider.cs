@@ -249,14 +249,9 @@ namespace LantaLia.Configuration
             }
             finally
             {
-                // A client whose channel faulted cannot be closed, only aborted.
-                if (_webServiceClient != null && _webServiceClient.State == CommunicationState.Faulted)
+                if (_webServiceClient != null)
                 {
-                    _webServiceClient.Abort();
-                }
-                else if (_webServiceClient != null)
-                {
-                    _webServiceClient.Close();
+                    _webServiceClient.CloseOrAbort();
                 }
             }
             return testStatus;
